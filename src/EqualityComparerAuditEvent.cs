@@ -1,0 +1,34 @@
+using ParserInterfaces;
+using System.Collections.Generic;
+
+namespace DataMover
+{
+    /// <summary>
+    /// Compares audit events on When, ObjectName, ObjectType, Operation and Who only.
+    /// </summary>
+    public class EqualityComparerAuditEvent : IEqualityComparer<AuditEvent>
+    {
+        public bool Equals(AuditEvent x, AuditEvent y)
+        {
+            bool equals = false;
+            if (x.When == y.When &&
+                x.ObjectName == y.ObjectName &&
+                x.ObjectType == y.ObjectType &&
+                x.Operation == y.Operation &&
+                x.Who == y.Who)
+            {
+                equals = true;
+            }
+
+            return equals; 
+        }
+
+        /// <summary>
+        /// The hash comes from the object itself, not from the compared fields.
+        /// </summary>
+        public int GetHashCode(AuditEvent obj)
+        {
+            return obj.GetHashCode();
+        }
+    }
+}
