@@ -270,10 +270,12 @@ namespace DataMover
                             string[] lines = File.ReadAllLines(timeFilePath);
                             if (lines.Length > 1)
                             {
-                                // If either line fails to parse, TryParse sets that bound to
-                                // DateTime.MinValue instead of keeping the default.
-                                DateTime.TryParse(lines[0], out timeStart);
-                                DateTime.TryParse(lines[1], out timeEnd);
+                                // A line that does not parse keeps that bound's default.
+                                DateTime parsed;
+                                if (DateTime.TryParse(lines[0], out parsed))
+                                    timeStart = parsed;
+                                if (DateTime.TryParse(lines[1], out parsed))
+                                    timeEnd = parsed;
                             }
                         }
 

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace ParserInterfaces
+{
+    public interface IParser
+    {
+        IEnumerable<AuditEvent> ParseEvents(string file);
+    }
+}
