@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
 # Installs what is missing (Debian's mono-complete and postgresql), starts a throwaway PostgreSQL
-# on 127.0.0.1, builds, runs all tests and stops what it started.
+# and the licence server's stand-in on 127.0.0.1, builds, runs all tests and stops what it started.
 set -euo pipefail
 cd "$(dirname "$0")/.."
 
@@ -18,6 +18,7 @@ work=$(mktemp -d)
 as_pg() { if [ "$(id -u)" = 0 ]; then runuser -u postgres -- "$@"; else "$@"; fi; }
 [ "$(id -u)" = 0 ] && chown postgres "$work"
 stop() {
+  [ -n "${server:-}" ] && kill "$server" 2>/dev/null
   as_pg "$pgbin/pg_ctl" -D "$work/db" -m immediate stop >/dev/null 2>&1 || true
   rm -rf "$work"
 }
@@ -25,6 +26,9 @@ trap stop EXIT
 as_pg "$pgbin/initdb" -D "$work/db" -A trust -U postgres >/dev/null
 as_pg "$pgbin/pg_ctl" -D "$work/db" -o "-h 127.0.0.1 -p $pgport -k $work" -l "$work/db.log" -w start >/dev/null
 
-export MONO_IOMAP=all DATAMOVER_TEST_PGPORT=$pgport
+export MONO_IOMAP=all DATAMOVER_TEST_PGPORT=$pgport XDG_CONFIG_HOME=$work/config
 dotnet build DataMover.sln -nologo -v:q
+dotnet run --no-build --project stubs/LicenseServer --urls http://127.0.0.1:5080 >"$work/server.log" 2>&1 &
+server=$!
+for _ in $(seq 100); do (echo >/dev/tcp/127.0.0.1/5080) 2>/dev/null && break; sleep 0.3; done
 dotnet test DataMover.sln --no-build -nologo

@@ -49,7 +49,7 @@ namespace DataMover.Tests
                 ["DeleteFlag.txt"] = "done"
             });
             var down = (DatabaseInfo)fx.Database.Clone();
-            down.Port = MoverFixture.Port + 1;
+            down.Port = 1;
 
             fx.Mover(down).MoveData("JSON");
 
