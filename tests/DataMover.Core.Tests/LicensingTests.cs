@@ -25,6 +25,16 @@ public class LicensingTests
         return offers;
     }
 
+    /// <summary>A request for the first offer, prepared as the window does and sent.</summary>
+    private async Task<LicenseManager> SentRequest(int staleBy = 0)
+    {
+        var offers = await LoadedOffers();
+        var lic = Manager();
+        lic.PrepareRequest(offers.Offers[0], offers.Sequence - staleBy, "Ana Pop", "ana@example.com", "ro");
+        await lic.SendRequest();
+        return lic;
+    }
+
     [Fact]
     public async Task Refresh_LoadsOffersOrReportsTheServerOffline()
     {
@@ -67,11 +77,8 @@ public class LicensingTests
     [Fact]
     public async Task OnlineRequest_IsSentCheckedAndDiscarded()
     {
-        var offers = await LoadedOffers();
-        var lic = Manager();
+        var lic = await SentRequest();
 
-        lic.PrepareRequest(offers.Offers[0], offers.Sequence, "Ana Pop", "ana@example.com", "ro");
-        await lic.SendRequest();
         Assert.Equal("sent", lic.RequestNotice);
         Assert.True(lic.PendingRequest!.Sent);
         Assert.NotNull(lic.PendingRequest.RequestId);
@@ -88,10 +95,7 @@ public class LicensingTests
     [Fact]
     public async Task SendRequest_ReportsAStaleSequenceAndAnUnreachableServer()
     {
-        var offers = await LoadedOffers();
-        var lic = Manager();
-        lic.PrepareRequest(offers.Offers[0], offers.Sequence - 1, "Ana Pop", "ana@example.com", "ro");
-        await lic.SendRequest();
+        var lic = await SentRequest(staleBy: 1);
         Assert.Equal("notSent:unknown_offer_version", lic.RequestNotice);
         Assert.False(lic.PendingRequest!.Sent);
 
@@ -103,10 +107,7 @@ public class LicensingTests
     [Fact]
     public async Task CheckRequest_ReportsARejectionAndImportsAnIssuedLicence()
     {
-        var offers = await LoadedOffers();
-        var lic = Manager();
-        lic.PrepareRequest(offers.Offers[1], offers.Sequence, "Ana Pop", "ana@example.com", "ro");
-        await lic.SendRequest();
+        var lic = await SentRequest();
         var state = ServerUrl + "requests/" + lic.PendingRequest!.RequestId + "/state";
         using var http = new HttpClient();
 
