@@ -24,11 +24,11 @@ namespace DataMover
         }
 
         /// <summary>
-        /// The hash comes from the object itself, not from the compared fields.
+        /// The hash comes from the compared fields, so equal events share it.
         /// </summary>
         public int GetHashCode(AuditEvent obj)
         {
-            return obj.GetHashCode();
+            return new { obj.When, obj.ObjectName, obj.ObjectType, obj.Operation, obj.Who }.GetHashCode();
         }
     }
 }

@@ -74,11 +74,11 @@ namespace DataMover
             if (!File.Exists(filePathText))
             {
                 IDal<SampleTable> operationDal = new OperationDal(ConnectionStringBuilder.BuildWithDatabase(DestinationDB));
-                List<SampleTable> operationsDB = operationDal.Search().Distinct().ToList();
+                List<string> operationsDB = operationDal.Search().Select(row => row.Name).Distinct().ToList();
                 StreamWriter writerDB = new StreamWriter(opFilePath);
                 foreach (var operation in operationsDB)
                 {
-                    writerDB.WriteLine(operation.Name);
+                    writerDB.WriteLine(operation);
                 }
                 writerDB.Close();
                 File.Move(opFilePath, filePathText);
@@ -116,8 +116,8 @@ namespace DataMover
 
                     IDal<SampleTable> auditEventOperationsDal = new OperationDal(ConnectionStringBuilder.BuildWithDatabase(DestinationDB));
                     var operationsDB = auditEventOperationsDal.Search()
-                                                                .Distinct()
                                                                 .Select(row => row.Name)
+                                                                .Distinct()
                                                                 .Where(operation => !operationsList.Contains(operation))
                                                                 .ToList();
                     // The file is rewritten only when new names turned up, so an unchanged list
@@ -159,8 +159,8 @@ namespace DataMover
 
                     IDal<SampleTable> auditEventOperationsDal = new OperationDal(ConnectionStringBuilder.BuildWithDatabase(DestinationDB));
                     var operationsDB = auditEventOperationsDal.Search()
-                                                                .Distinct()
                                                                 .Select(row => row.Name)
+                                                                .Distinct()
                                                                 .Where(operation => !operationsList.Contains(operation))
                                                                 .ToList();
                     if (operationsDB.Count() > 0)

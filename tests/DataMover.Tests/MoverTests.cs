@@ -77,6 +77,7 @@ namespace DataMover.Tests
 
             Assert.Equal(new[] { "Read", "Write" }, fx.StoredOperations());
             Assert.Empty(Directory.GetDirectories(fx.RawData));
+            Assert.Single(new[] { fx.Event("Read"), fx.Event("Read") }.Distinct(new EqualityComparerAuditEvent()));
         }
 
         [Fact]
