@@ -215,8 +215,8 @@ namespace DataMover
 
         private IQueryable<AuditEvent> GetRecordsFromDB()
         {
-            IDal<AuditEvent> AutitEventsDal = new AuditEventDal(ConnectionStringBuilder.BuildWithDatabase(DestinationDB));
-            return AutitEventsDal.Search();
+            IDal<AuditEvent> auditEventsDal = new AuditEventDal(ConnectionStringBuilder.BuildWithDatabase(DestinationDB));
+            return auditEventsDal.Search();
         }
 
         private IParser GetParser(string compType)
@@ -439,12 +439,12 @@ namespace DataMover
 
                             // The file is deleted first so it holds only the latest success time,
                             // not a growing history.
-                            var file1 = sourceDirectory.Replace("RawData", "") + @"SQLTimeStamp.txt";
-                            if (File.Exists(file1))
+                            var timeStampFile = sourceDirectory.Replace("RawData", "") + @"SQLTimeStamp.txt";
+                            if (File.Exists(timeStampFile))
                             {
-                                File.Delete(file1);
+                                File.Delete(timeStampFile);
                             }
-                            File.AppendAllText(file1, dtSuccess);
+                            File.AppendAllText(timeStampFile, dtSuccess);
                            
                         }
                     }
