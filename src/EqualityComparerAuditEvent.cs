@@ -10,17 +10,11 @@ namespace DataMover
     {
         public bool Equals(AuditEvent x, AuditEvent y)
         {
-            bool equals = false;
-            if (x.When == y.When &&
+            return x.When == y.When &&
                 x.ObjectName == y.ObjectName &&
                 x.ObjectType == y.ObjectType &&
                 x.Operation == y.Operation &&
-                x.Who == y.Who)
-            {
-                equals = true;
-            }
-
-            return equals; 
+                x.Who == y.Who;
         }
 
         /// <summary>

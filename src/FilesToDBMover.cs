@@ -223,8 +223,7 @@ namespace DataMover
         {
             var cn = ComponentName.Replace("(" + compType + ")", "");
             var factory = new ComponentParserFactory.ParserFactory();
-            var parser = factory.GetParser(compType, cn);
-            return parser;
+            return factory.GetParser(compType, cn);
         }
 
         /// <summary>
@@ -361,11 +360,11 @@ namespace DataMover
                                 // Errors whose inner message mentions a file locked by another
                                 // process are kept out of the activity log. The inner exception is
                                 // dereferenced without a null check.
-                                if ((ex).InnerException.Message.Contains("because it is being used by another process") == false)
+                                if (ex.InnerException.Message.Contains("because it is being used by another process") == false)
                                 {
                                     RegErrorHandler objLog = new RegErrorHandler(@"SysazoAuditor Suite\SysazoAuditor Suite\ActLogs\" + ComponentName + @"\" + compType + @"\DT_INST");
                                     string dtFailure = DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss");
-                                    string errorMsg = "Data Insertion failed on : " + dtFailure + ".\n Reason : " + (ex).InnerException.Message;
+                                    string errorMsg = "Data Insertion failed on : " + dtFailure + ".\n Reason : " + ex.InnerException.Message;
                                     objLog.HandleError(errorMsg);
                                 }
                                 errorHandler.HandleError("Data saving to main db faild...\r\n" + ex);
@@ -390,11 +389,11 @@ namespace DataMover
                     catch (SysazoCustomException ex)
                     {
 
-                        if ((ex).InnerException.Message.Contains("because it is being used by another process") == false)
+                        if (ex.InnerException.Message.Contains("because it is being used by another process") == false)
                         {
                             RegErrorHandler objLog = new RegErrorHandler(@"SysazoAuditor Suite\SysazoAuditor Suite\ActLogs\" + ComponentName + @"\" + compType + @"\DT_INST");
                             string dtFailure = DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss");
-                            string errorMsg = "Data Insertion failed on : " + dtFailure + ".\n Reason : " + (ex).InnerException.Message;
+                            string errorMsg = "Data Insertion failed on : " + dtFailure + ".\n Reason : " + ex.InnerException.Message;
                             objLog.HandleError(errorMsg);
                         }
                     }
@@ -475,7 +474,7 @@ namespace DataMover
                 }
 
                 // Once any folder leaves files behind, the result for the pass stays false.
-                deleteSuccess = deleteSuccess ? deleteSuccessCurrentDir : false;
+                deleteSuccess = deleteSuccess && deleteSuccessCurrentDir;
             }
 
             if (!deleteSuccess)
@@ -515,7 +514,7 @@ namespace DataMover
             }
             catch (SysazoCustomException ex)
             {
-                errorHandler.HandleError((ex).Message + " : " + (ex).InnerException.Message);
+                errorHandler.HandleError(ex.Message + " : " + ex.InnerException.Message);
             }
             catch (Exception ex)
             {
@@ -545,15 +544,15 @@ namespace DataMover
                 }
                 catch (SysazoCustomException ex)
                 {
-                    WriteErrorLog("MoveData  -> " + (ex).Message);
+                    WriteErrorLog("MoveData  -> " + ex.Message);
 
-                    if ((ex).InnerException.Message.Contains("because it is being used by another process") == false)
+                    if (ex.InnerException.Message.Contains("because it is being used by another process") == false)
                     {
-                        errorHandler.HandleError((ex).Message + " : " + (ex).InnerException.Message);
+                        errorHandler.HandleError(ex.Message + " : " + ex.InnerException.Message);
 
                         RegErrorHandler objLog = new RegErrorHandler(@"SysazoAuditor Suite\SysazoAuditor Suite\ActLogs\" + ComponentName + @"\" + compType + @"\DT_INST");
                         string dtFailure = DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss");
-                        string errorMsg = "Data Insertion failed on : " + dtFailure + ".\n Reason : " + (ex).InnerException.Message;
+                        string errorMsg = "Data Insertion failed on : " + dtFailure + ".\n Reason : " + ex.InnerException.Message;
                         objLog.HandleError(errorMsg);
                     }
 
@@ -585,7 +584,7 @@ namespace DataMover
             }
             catch (SysazoCustomException ex)
             {
-                errorHandler.HandleError((ex).Message + " : " + (ex).InnerException.Message);
+                errorHandler.HandleError(ex.Message + " : " + ex.InnerException.Message);
             }
             catch (Exception ex)
             {
@@ -642,8 +641,7 @@ namespace DataMover
             try
             {
                 FileInfo file = new FileInfo(str_FilePath);
-                long filesize1 = file.Length;
-                FileSize = filesize1 / 1024.0f / 1024.0f;
+                FileSize = file.Length / 1024.0f / 1024.0f;
             }
             catch (Exception)
             {
