@@ -44,7 +44,7 @@ namespace DataMover.Client
             // OnLanguageChanged from saving the setting and rendering while the window is still
             // being built.
             _loading = true;
-            LangCombo.SelectedIndex = DataMover.Core.Services.LicenseText.Language switch
+            LangCombo.SelectedIndex = LicenseText.Language switch
             {
                 "en" => 1, "es" => 2, _ => 0
             };
